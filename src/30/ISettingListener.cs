@@ -1,0 +1,7 @@
+namespace PdfStamper
+{
+    public interface ISettingListener
+    {
+        void OnSettingsChanged();
+    }
+}

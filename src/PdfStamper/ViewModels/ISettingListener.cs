@@ -1,0 +1,7 @@
+namespace PdfStamper.ViewModels
+{
+    public interface ISettingListener
+    {
+        void OnSettingsChanged();
+    }
+}
