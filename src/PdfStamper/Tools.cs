@@ -24,10 +24,11 @@ namespace PdfStamper
         }
         public static Stream GetStreamFromStampData(StampPosition stampPosition)
         {
-            var json = Serializer.SerializeToJson(stampPosition);
+            var json = Serializing.Serializer.SerializeToJson(stampPosition);
             var arr = Encoding.UTF8.GetBytes(json);
             var memStream = new MemoryStream();
             memStream.Write(arr, 0, arr.Length);
+            memStream.Position = 0;
 
             return memStream;
         }

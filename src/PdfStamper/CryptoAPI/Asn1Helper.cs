@@ -7,6 +7,7 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Tsp;
 using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
+using SignerInfo = System.Security.Cryptography.Pkcs.SignerInfo;
 
 namespace CryptoProvider.CryptoAPI
 {
@@ -61,7 +62,7 @@ namespace CryptoProvider.CryptoAPI
 
         static CadesType GetCadesType(SignerInformation signerInfo, bool isSelfSignedCertificate)
         {
-            CadesType cadesType = CadesType.Cades_Bes;
+            CadesType cadesType = CadesType.Cades_BES;
             bool hasSimpleCertificateInTimeStampToken = true;
 
             if (signerInfo.UnsignedAttributes == null)

@@ -44,7 +44,7 @@ namespace PdfStamper.ViewModels
             {
                 return;
             }
-            _settings = Serializer.DeserializeSettings(settingsValue);
+            _settings = Serializing.Serializer.DeserializeSettings(settingsValue);
 
             foreach (var resultSetting in _settings)
             {
@@ -218,7 +218,7 @@ namespace PdfStamper.ViewModels
                 _settings[SelectedSettingType.Name] = settings;
             }
 
-            _settingValueProvider.SetValue(Serializer.SerializeSettings(_settings));
+            _settingValueProvider.SetValue(Serializing.Serializer.SerializeSettings(_settings));
         }
         public void Dispose()
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ascon.Pilot.SDK;
-using Ascon.Pilot.SDK.Menu;
 using Newtonsoft.Json;
 using PdfStamper.Models;
 using System.IO;

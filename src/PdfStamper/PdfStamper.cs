@@ -27,7 +27,7 @@ namespace PdfStamper
         private readonly IObjectsRepository _repository;
         private ISettingValueProvider _settingValueProvider;
         private readonly CertificateReader _certificateReader;
-        private SettingsViewModel _settingsViewModel;
+        private ViewModels.SettingsViewModel _settingsViewModel;
         private readonly XSize _stampSize = new XSize(XUnit.FromMillimeter(77).Point, XUnit.FromMillimeter(25).Point);
 
         [ImportingConstructor]
@@ -48,14 +48,14 @@ namespace PdfStamper
             {
                 _settingsViewModel?.Dispose();
 
-                _settingsViewModel = new SettingsViewModel(_settingValueProvider, _repository);
+                _settingsViewModel = new ViewModels.SettingsViewModel(_settingValueProvider, _repository);
                 return new SettingsView { DataContext = _settingsViewModel };
             }
         }
 
         public bool IsValid(string settingsItemValue)
         {
-            var settings = Serializer.DeserializeSettings(settingsItemValue);
+            var settings = Serializing.Serializer.DeserializeSettings(settingsItemValue);
             if (settings.Count == 0) return false;
 
             var sb = new StringBuilder();
@@ -113,7 +113,7 @@ namespace PdfStamper
         private Dictionary<string, List<BaseSettingModel>> GetSettings()
         {
             var settingJsonString = _personalSettings.GetCommonSettingValue(Constants.STAMP_FEATURE_KEY).FirstOrDefault(x=>x != null);
-            return Serializer.DeserializeSettings(settingJsonString);
+            return Serializing.Serializer.DeserializeSettings(settingJsonString);
         }
 
         public void AddStamps(Stream stream, PdfStamperMode mode, PdfDocumentContext context)
@@ -277,7 +277,7 @@ namespace PdfStamper
 
             if (stampFile != null)
             {
-                var stampPosition = Serializer.DeserializeFromStream(_fileProvider.OpenRead(stampFile));
+                var stampPosition = Serializing.Serializer.DeserializeFromStream(_fileProvider.OpenRead(stampFile));
                 return stampPosition;
             }
 

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace PdfStamper
+{
+    public partial class SettingsView : UserControl
+    {
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
