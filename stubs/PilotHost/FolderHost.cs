@@ -58,7 +58,7 @@ namespace PilotHost
         public const string SettingsFile = "settings.json";
         readonly string _folder;
         readonly HostSnapshot _snapshot;
-        readonly Dictionary<string, byte[]> _pending = new Dictionary<string, byte[]>();
+        readonly List<KeyValuePair<string, byte[]>> _pending = new List<KeyValuePair<string, byte[]>>();
 
         public FolderHost(string folder, string typeName)
         {
@@ -119,7 +119,7 @@ namespace PilotHost
             using (var content = new MemoryStream())
             {
                 stream.CopyTo(content);
-                _pending[name] = content.ToArray();
+                _pending.Add(new KeyValuePair<string, byte[]>(name, content.ToArray()));
             }
             fileId = IdOf(name);
         }
@@ -129,8 +129,7 @@ namespace PilotHost
             foreach (var file in _pending)
             {
                 File.WriteAllBytes(Path.Combine(_folder, file.Key), file.Value);
-                if (_snapshot.Files.All(f => f.Name != file.Key))
-                    AddFile(file.Key);
+                AddFile(file.Key);
             }
             _pending.Clear();
         }
