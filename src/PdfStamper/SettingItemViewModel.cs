@@ -319,8 +319,9 @@ namespace PdfStamper
                 return;
 
             using (var ms = new MemoryStream(Icon))
+            using (var bitmap = new Bitmap(ms))
             {
-                Image = new Bitmap(ms);
+                Image = new Bitmap(bitmap);
             }
         }
 

@@ -104,6 +104,7 @@ namespace PdfStamper
 
             Serializer
                 .DeserializeSettings(value)
+                .Where(m => _documentTypes.Any(t => t.Name == m.TypeName))
                 .ToList()
                 .ForEach(m => Settings.Add(new SettingItemViewModel(_documentTypes.First(t => t.Name == m.TypeName), this, m)));
         }

@@ -66,8 +66,9 @@ namespace PdfStamper.ViewModels
             _icon = icon;
             if (icon == null) return;
             using (var ms = new MemoryStream(Icon))
+            using (var bitmap = new Bitmap(ms))
             {
-                Image = new Bitmap(ms);
+                Image = new Bitmap(bitmap);
             }
         }
 

@@ -48,7 +48,9 @@ namespace PdfStamper.ViewModels
 
             foreach (var resultSetting in _settings)
             {
-                SettingTypes.Add(_documentTypes.First(x => x.Name.Equals(resultSetting.Key)));
+                var settingType = _documentTypes.FirstOrDefault(x => x.Name.Equals(resultSetting.Key));
+                if (settingType != null)
+                    SettingTypes.Add(settingType);
             }
         }
 
