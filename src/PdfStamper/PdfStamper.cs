@@ -13,7 +13,6 @@ using PdfStamper.Extensions;
 using PdfStamper.Models;
 using PdfStamper.Serializing;
 using PdfStamper.ViewModels;
-using SettingType = Ascon.Pilot.SDK.SettingType;
 
 namespace PdfStamper
 {

@@ -137,9 +137,4 @@ namespace Ascon.Pilot.SDK
         public double X { get; set; }
         public double Y { get; set; }
     }
-
-    // Only named by an alias in PdfStamper.cs.
-    public enum SettingType
-    {
-    }
 }

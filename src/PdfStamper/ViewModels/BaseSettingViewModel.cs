@@ -93,7 +93,7 @@ namespace PdfStamper.ViewModels
                 if(_leftBottomCornerButtonChecked == value) return;
                 _leftBottomCornerButtonChecked = value;
                 if(value)
-                    SelectedPosition = global::PdfStamper.Models.Position.LeftBottom;
+                    SelectedPosition = Position.LeftBottom;
                 NotifyOfPropertyChange(() => LeftBottomCornerButtonChecked);
                 _settingListener.OnSettingsChanged();
             }
@@ -106,7 +106,7 @@ namespace PdfStamper.ViewModels
                 if (_leftTopCornerButtonChecked == value) return;
                 _leftTopCornerButtonChecked = value;
                 if (value)
-                    SelectedPosition = global::PdfStamper.Models.Position.LeftTop;
+                    SelectedPosition = Position.LeftTop;
                 NotifyOfPropertyChange(() => LeftTopCornerButtonChecked);
                 _settingListener.OnSettingsChanged();
             }
@@ -119,7 +119,7 @@ namespace PdfStamper.ViewModels
                 if (_rightTopCornerButtonChecked == value) return;
                 _rightTopCornerButtonChecked = value;
                 if (value)
-                    SelectedPosition = global::PdfStamper.Models.Position.RightTop;
+                    SelectedPosition = Position.RightTop;
                 NotifyOfPropertyChange(() => RightTopCornerButtonChecked);
                 _settingListener.OnSettingsChanged();
             }
@@ -132,7 +132,7 @@ namespace PdfStamper.ViewModels
                 if (_rightBottomCornerButtonChecked == value) return;
                 _rightBottomCornerButtonChecked = value;
                 if (value)
-                    SelectedPosition = global::PdfStamper.Models.Position.RightBottom;
+                    SelectedPosition = Position.RightBottom;
                 NotifyOfPropertyChange(() => RightBottomCornerButtonChecked);
                 _settingListener.OnSettingsChanged();
             }
@@ -157,10 +157,10 @@ namespace PdfStamper.ViewModels
             _pageNumber = defaultModel.PageNumber.ToString();
             _xOffsetStrPrevious = defaultModel.OffsetPreviousX.ToString();
             _yOffsetStrPrevious = defaultModel.OffsetPreviousY.ToString();
-            _leftTopCornerButtonChecked = defaultModel.Position == global::PdfStamper.Models.Position.LeftTop;
-            _leftBottomCornerButtonChecked = defaultModel.Position == global::PdfStamper.Models.Position.LeftBottom;
-            _rightTopCornerButtonChecked = defaultModel.Position == global::PdfStamper.Models.Position.RightTop;
-            _rightBottomCornerButtonChecked = defaultModel.Position == global::PdfStamper.Models.Position.RightBottom;
+            _leftTopCornerButtonChecked = defaultModel.Position == Position.LeftTop;
+            _leftBottomCornerButtonChecked = defaultModel.Position == Position.LeftBottom;
+            _rightTopCornerButtonChecked = defaultModel.Position == Position.RightTop;
+            _rightBottomCornerButtonChecked = defaultModel.Position == Position.RightBottom;
             _putStamp = defaultModel.PutStamp;
         }
         public void FillBaseWithData(BaseSettingModel model)
@@ -175,16 +175,16 @@ namespace PdfStamper.ViewModels
             _putStamp = model.PutStamp;
             switch (model.Position)
             {
-                case global::PdfStamper.Models.Position.LeftBottom:
+                case Position.LeftBottom:
                     _leftBottomCornerButtonChecked = true;
                     break;
-                case global::PdfStamper.Models.Position.LeftTop:
+                case Position.LeftTop:
                     _leftTopCornerButtonChecked = true;
                     break;
-                case global::PdfStamper.Models.Position.RightBottom:
+                case Position.RightBottom:
                     _rightBottomCornerButtonChecked = true;
                     break;
-                case global::PdfStamper.Models.Position.RightTop:
+                case Position.RightTop:
                     _rightTopCornerButtonChecked = true;
                     break;
                 default:
