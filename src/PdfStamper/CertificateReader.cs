@@ -56,18 +56,16 @@ namespace PdfStamper
                     using (var docStream = _fileProvider.OpenRead(files.Files.FirstOrDefault(
                         x => x.Name.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))))
                     {
-                        var ci = GetCadesTCertInfo(signFile, signatureRequest, docStream);
-                        result.Add(ci);
+                        result.Add(GetCadesTCertInfo(signFile, signatureRequest, docStream));
                     }
                 }
                 else
                 {
                     using (var fileStream = _fileProvider.OpenRead(signFile))
                     {
-                        var bytes = Tools.StreamToArray(fileStream);
-                        using (var cert = new X509Certificate2(bytes))
+                        using (var cert = new X509Certificate2(Tools.StreamToArray(fileStream)))
                         {
-                            var ci = new CertificateInfo
+                            result.Add(new CertificateInfo
                             {
                                 Id = signFileId,
                                 SignerRole = signatureRequest.Role,
@@ -75,9 +73,7 @@ namespace PdfStamper
                                 Thumbprint = cert.Thumbprint,
                                 ValidFrom = cert.NotBefore.ToShortDateString(),
                                 ValidTo = cert.NotAfter.ToShortDateString()
-                            };
-
-                            result.Add(ci);
+                            });
                         }
                     }
                 }

@@ -63,18 +63,14 @@ namespace PdfStamper
             {
                 foreach (var baseSettingModel in keyValuePair.Value)
                 {
-                    var validationError = "";
-                    var isValid = baseSettingModel.IsValid(out validationError);
-
-                    if (!isValid)
+                    if (!baseSettingModel.IsValid(out var validationError))
                         sb.AppendLine($"Errors in settings for type {keyValuePair.Key}: {validationError}");
                 }
             }
 
             if (sb.Length > 0)
             {
-                var message = sb.ToString();
-                MessageBox.Show(message, "Errors in settings", MessageBoxButton.OK);
+                MessageBox.Show(sb.ToString(), "Errors in settings", MessageBoxButton.OK);
                 return false;
             }
 
@@ -276,8 +272,7 @@ namespace PdfStamper
 
             if (stampFile != null)
             {
-                var stampPosition = Serializing.Serializer.DeserializeFromStream(_fileProvider.OpenRead(stampFile));
-                return stampPosition;
+                return Serializing.Serializer.DeserializeFromStream(_fileProvider.OpenRead(stampFile));
             }
 
             return null;

@@ -40,8 +40,7 @@ namespace PdfStamper
                 throw new ArgumentOutOfRangeException(nameof(pageNumber));
             }
 
-            var height = _document.Pages[pageNumber].Height;
-            return new XSize(_document.Pages[pageNumber].Width.Point, height.Point);
+            return new XSize(_document.Pages[pageNumber].Width.Point, _document.Pages[pageNumber].Height.Point);
         }
 
         public void SaveStamps(Stream stream)

@@ -24,8 +24,7 @@ namespace CryptoProvider.CryptoAPI
             {
                 if (attr.Oid.Value == signingTimeOid)
                 {
-                    var signingTime = new Pkcs9SigningTime(attr.Values[0].RawData);
-                    return signingTime.SigningTime;
+                    return new Pkcs9SigningTime(attr.Values[0].RawData).SigningTime;
                 }
             }
 
@@ -38,8 +37,7 @@ namespace CryptoProvider.CryptoAPI
             {
                 if (attr.Oid.Value == PkcsObjectIdentifiers.IdAASignatureTimeStampToken.Id)
                 {
-                    var timeStampToken = new TimeStampToken(new CmsSignedData(attr.Values[0].RawData));
-                    return timeStampToken;
+                    return new TimeStampToken(new CmsSignedData(attr.Values[0].RawData));
                 }
             }
 
