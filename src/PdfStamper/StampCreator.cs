@@ -74,7 +74,7 @@ namespace PdfStamper
                 {
                     const int imageSignWidthOffset = 15;
                     var currentPos = DrawRoundedRectangle(stampGfx, rect);
-                    var font = new XFont("Roboto", 7.0, XFontStyleEx.Regular);
+                    var font = new XFont(Constants.FONT_NAME, 7.0, XFontStyleEx.Regular);
                     const int headerHeight = 28;
                     var textPosition = DrawHeader(stampGfx, font, rect, headerHeight, model.StampHeader);
                     textPosition.Y += headerHeight;
@@ -136,12 +136,12 @@ namespace PdfStamper
                 using (stampGfx)
                 {
                     var currentPos = DrawRoundedRectangle(stampGfx, rect);
-                    var font = new XFont("Roboto", 12, XFontStyleEx.Bold);
+                    var font = new XFont(Constants.FONT_NAME, 12, XFontStyleEx.Bold);
                     const int marginTopInterval = 5;
                     currentPos.Y += marginTopInterval * 4;
 
-                    stampGfx.DrawString("В ПРОИЗВОДСТВО РАБОТ", font, XBrushes.Black, new XPoint(currentPos.X + marginTopInterval * 7, currentPos.Y));
-                    font = new XFont("Roboto", 7, XFontStyleEx.Regular);
+                    stampGfx.DrawString(Constants.INTO_PRODUCTION, font, XBrushes.Black, new XPoint(currentPos.X + marginTopInterval * 7, currentPos.Y));
+                    font = new XFont(Constants.FONT_NAME, 7, XFontStyleEx.Regular);
                     currentPos.Y += marginTopInterval;
                     DrawCertificateInfo(stampGfx, font, certInfo, currentPos, rect);
                 }

@@ -19,7 +19,7 @@ namespace PdfStamper.Resources
 
         public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)
         {
-            if (familyName.Equals("Roboto", StringComparison.OrdinalIgnoreCase))
+            if (familyName.Equals(Constants.FONT_NAME, StringComparison.OrdinalIgnoreCase))
             {
                 return new FontResolverInfo(RobotoRegularFontName);
             }
