@@ -87,10 +87,10 @@ namespace PdfStamper
 
             using (var signStream = _fileProvider.OpenRead(signFile))
             {
-                var fromBase64String = ConvertFromBase64(signStream);
+                var signature = ConvertFromBase64(signStream);
 
                 var signedCms = new System.Security.Cryptography.Pkcs.SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(Tools.StreamToArray(docStream)), true);
-                signedCms.Decode(fromBase64String);
+                signedCms.Decode(signature);
                 signerInfo = signedCms.SignerInfos[0];
             }
 

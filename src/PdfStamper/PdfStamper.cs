@@ -98,11 +98,11 @@ namespace PdfStamper
 
             var settings = GetSettings();
 
-            if (!settings.TryGetValue(context.Document.Type.Name, out var statusList)) return false;
+            if (!settings.TryGetValue(context.Document.Type.Name, out var typeSettings)) return false;
 
             #endregion
 
-            return settings.Any() && statusList.Any(bM => bM.PutStamp);
+            return settings.Any() && typeSettings.Any(setting => setting.PutStamp);
         }
 
         private Dictionary<string, List<BaseSettingModel>> GetSettings()
@@ -167,20 +167,20 @@ namespace PdfStamper
         }
 
         private void InjectIntoProductionStamp(PdfDocumentContext context, StampCreator stampCreator, BaseSettingModel baseSettingModel,
-            CertificateInfo sInfo, ref StampPosition toProductionStampPosition)
+            CertificateInfo certificateInfo, ref StampPosition toProductionStampPosition)
         {
             var pageNumber = GetPageNumberForStamp(baseSettingModel, stampCreator);
             if (pageNumber < 0) return;
 
             #region К последнему штампу
-            var targetStampPosition = GetExistingStampDataFile(context, sInfo.Id);
+            var targetStampPosition = GetExistingStampDataFile(context, certificateInfo.Id);
             #endregion
             if (targetStampPosition == null && toProductionStampPosition == null)
             {
                 toProductionStampPosition = CalculateFirstStampPositionFromSettings(baseSettingModel, stampCreator.GetPageSize(pageNumber));
             }
 
-            stampCreator.AddToProductionStamp(pageNumber, sInfo, targetStampPosition ?? toProductionStampPosition, _stampSize);
+            stampCreator.AddToProductionStamp(pageNumber, certificateInfo, targetStampPosition ?? toProductionStampPosition, _stampSize);
 
             if (targetStampPosition != null) return;
             var offsetX = XUnit.FromMillimeter(baseSettingModel.OffsetPreviousX);
@@ -191,13 +191,13 @@ namespace PdfStamper
         }
 
         private void InjectSignatureStamp(PdfDocumentContext context, StampCreator stampCreator,
-            SignatureSettingModel signatureSettingModel, CertificateInfo sInfo, ref StampPosition signatureStampPosition)
+            SignatureSettingModel signatureSettingModel, CertificateInfo certificateInfo, ref StampPosition signatureStampPosition)
         {
             var pageNumber = GetPageNumberForStamp(signatureSettingModel, stampCreator);
             if (pageNumber < 0) return;
 
             #region К последнему штампу
-            var targetStampPosition = GetExistingStampDataFile(context, sInfo.Id);
+            var targetStampPosition = GetExistingStampDataFile(context, certificateInfo.Id);
             #endregion
 
             if (targetStampPosition == null && signatureStampPosition == null)
@@ -205,7 +205,7 @@ namespace PdfStamper
                 signatureStampPosition = CalculateFirstStampPositionFromSettings(signatureSettingModel, stampCreator.GetPageSize(pageNumber));
             }
 
-            stampCreator.AddSignatureStamp(pageNumber, sInfo, targetStampPosition ?? signatureStampPosition, _stampSize, signatureSettingModel);
+            stampCreator.AddSignatureStamp(pageNumber, certificateInfo, targetStampPosition ?? signatureStampPosition, _stampSize, signatureSettingModel);
 
             if (targetStampPosition != null) return;
             var offsetX = XUnit.FromMillimeter(signatureSettingModel.OffsetPreviousX);

@@ -181,12 +181,12 @@ namespace PdfStamper
         {
             const int verticalInterval = 8;
             const int headerHeight = 10;
-            const int horisontalInterval = 6;
+            const int horizontalInterval = 6;
             gfx.DrawRectangle(XPens.Black, XBrushes.Black, currentPos.X, currentPos.Y, stampRect.Width, headerHeight);
             var headerRect = new XRect(currentPos.X, currentPos.Y, stampRect.Width, headerHeight);
             gfx.DrawString("СВЕДЕНИЯ О СЕРТИФИКАТЕ ЭП", font, XBrushes.White, headerRect, XStringFormats.TopCenter);
             currentPos.Y += headerRect.Height + verticalInterval;
-            currentPos.X += horisontalInterval;
+            currentPos.X += horizontalInterval;
             gfx.DrawString("Владелец: " + certInfo.Subject, font, XBrushes.Black, new XPoint(currentPos.X, currentPos.Y));
             currentPos.Y += font.Height;
             gfx.DrawString("Сертификат: " + certInfo.Thumbprint, font, XBrushes.Black, new XPoint(currentPos.X, currentPos.Y));

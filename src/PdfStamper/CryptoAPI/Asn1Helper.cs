@@ -69,8 +69,8 @@ namespace CryptoProvider.CryptoAPI
             bool hasSignaturePolicyID = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsSigPolicyID)?.Count > 0;
             cadesType = hasSimpleCertificateInTimeStampToken && hasSignaturePolicyID ? CadesType.Cades_T : cadesType;
 
-            var sigAndRefsTimestampV2Attrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAASignatureTimeStampToken);
-            bool hasSignatureTimestamp = hasSimpleCertificateInTimeStampToken && sigAndRefsTimestampV2Attrs != null && sigAndRefsTimestampV2Attrs.Count > 0;
+            var signatureTimestampAttrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAASignatureTimeStampToken);
+            bool hasSignatureTimestamp = hasSimpleCertificateInTimeStampToken && signatureTimestampAttrs != null && signatureTimestampAttrs.Count > 0;
             cadesType = hasSignatureTimestamp ? CadesType.Cades_C : cadesType;
 
             var certificateRefsAttrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsCertificateRefs);
@@ -79,10 +79,10 @@ namespace CryptoProvider.CryptoAPI
             bool hasCompleteValidationRefs = hasSignatureTimestamp && revocationRefsAttrs?.Count > 0 && certificateRefsAttrs?.Count > 0;
             cadesType = hasCompleteValidationRefs ? CadesType.Cades_XL1 : cadesType;
 
-            bool hasCertificateRefs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsCertValues)?.Count > 0;
-            bool hasRevocationRefs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsRevocationValues)?.Count > 0;
+            bool hasCertificateValues = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsCertValues)?.Count > 0;
+            bool hasRevocationValues = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsRevocationValues)?.Count > 0;
 
-            bool hasCertificateValuesAndRevocationValues = hasCompleteValidationRefs && hasRevocationRefs && hasCertificateRefs;
+            bool hasCertificateValuesAndRevocationValues = hasCompleteValidationRefs && hasRevocationValues && hasCertificateValues;
 
             if (!hasCertificateValuesAndRevocationValues)
                 return cadesType;

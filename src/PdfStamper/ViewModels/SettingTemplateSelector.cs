@@ -10,18 +10,18 @@ namespace PdfStamper.ViewModels
 
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            var template = (BaseSettingViewModel)item;
+            var viewModel = (BaseSettingViewModel)item;
 
-            if (template == null)
+            if (viewModel == null)
             {
                 return null;
             }
 
-            if (template is SignatureSettingViewModel)
+            if (viewModel is SignatureSettingViewModel)
             {
                 return SignatureTemplate;
             }
-            else if (template is IntoProductionSettingViewModel)
+            else if (viewModel is IntoProductionSettingViewModel)
             {
                 return IntoProductionTemplate;
             }

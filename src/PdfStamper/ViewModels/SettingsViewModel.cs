@@ -62,7 +62,7 @@ namespace PdfStamper.ViewModels
                 return;
             }
             SignatureSettingViewModel signatureView = null;
-            IntoProductionSettingViewModel intoProductionCtrl = null;
+            IntoProductionSettingViewModel intoProductionView = null;
 
             if (_settings.TryGetValue(type.Name, out var value))
             {
@@ -72,20 +72,20 @@ namespace PdfStamper.ViewModels
                     {
                         signatureView = new SignatureSettingViewModel(this, signatureModel);
                     }
-                    else if (stampSetting is IntoProductionSettingModel approveModel)
+                    else if (stampSetting is IntoProductionSettingModel intoProductionModel)
                     {
-                        intoProductionCtrl = new IntoProductionSettingViewModel(this, approveModel);
+                        intoProductionView = new IntoProductionSettingViewModel(this, intoProductionModel);
                     }
                 }
             }
             else
             {
                 signatureView = new SignatureSettingViewModel(this, null);
-                intoProductionCtrl = new IntoProductionSettingViewModel(this, null);
+                intoProductionView = new IntoProductionSettingViewModel(this, null);
             }
 
             StampsSettings.Add(signatureView);
-            StampsSettings.Add(intoProductionCtrl);
+            StampsSettings.Add(intoProductionView);
         }
 
         private void CreateSetting(IType type)
@@ -201,7 +201,7 @@ namespace PdfStamper.ViewModels
                     }
                     else if (stampsSetting is IntoProductionSettingViewModel intoProduction)
                     {
-                        var approveModel = new IntoProductionSettingModel
+                        var intoProductionModel = new IntoProductionSettingModel
                         {
                             ProductionRole = intoProduction.ProductionRole,
                             Position = intoProduction.SelectedPosition,
@@ -213,7 +213,7 @@ namespace PdfStamper.ViewModels
                             OffsetPreviousY = int.Parse(intoProduction.YOffsetStrPrevious),
                             PutStamp = intoProduction.PutStamp
                         };
-                        settings.Add(approveModel);
+                        settings.Add(intoProductionModel);
                     }
                 }
 
