@@ -84,7 +84,7 @@ namespace PdfStamper
 
         public bool CanAddStamps(PdfDocumentContext context)
         {
-            #region Check that сертификат существует
+            #region Проверяем, что сертификат существует
 
             if (context.Document == null) return false;
 
@@ -115,7 +115,7 @@ namespace PdfStamper
         {
             if (context.Document == null) return;
 
-            #region Check that сертификат существует
+            #region Проверяем, что сертификат существует
 
             var certificateInfos = _certificateReader.GetInfosForStamps(context.Document, context.Version).ToList();
             if (!certificateInfos.Any()) return;
