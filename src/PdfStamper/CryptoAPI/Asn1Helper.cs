@@ -67,9 +67,9 @@ namespace CryptoProvider.CryptoAPI
                 return cadesType;
 
             bool hasSignaturePolicyID = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsSigPolicyID)?.Count > 0;
-            cadesType = hasSimpleCertificateInTimeStampToken && hasSignaturePolicyID ? CadesType.Cades_T : cadesType;
-
             var signatureTimestampAttrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAASignatureTimeStampToken);
+            cadesType = hasSimpleCertificateInTimeStampToken && hasSignaturePolicyID && signatureTimestampAttrs?.Count > 0 ? CadesType.Cades_T : cadesType;
+
             bool hasSignatureTimestamp = hasSimpleCertificateInTimeStampToken && signatureTimestampAttrs != null && signatureTimestampAttrs.Count > 0;
             cadesType = hasSignatureTimestamp ? CadesType.Cades_C : cadesType;
 
