@@ -68,9 +68,9 @@ namespace CryptoProvider.CryptoAPI
 
             bool hasSignaturePolicyID = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsSigPolicyID)?.Count > 0;
             var signatureTimestampAttrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAASignatureTimeStampToken);
-            cadesType = hasSimpleCertificateInTimeStampToken && hasSignaturePolicyID && signatureTimestampAttrs?.Count > 0 ? CadesType.Cades_T : cadesType;
-
             bool hasSignatureTimestamp = hasSimpleCertificateInTimeStampToken && signatureTimestampAttrs != null && signatureTimestampAttrs.Count > 0;
+            cadesType = hasSignatureTimestamp && hasSignaturePolicyID ? CadesType.Cades_T : cadesType;
+
             cadesType = hasSignatureTimestamp ? CadesType.Cades_C : cadesType;
 
             var certificateRefsAttrs = signerInfo.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsCertificateRefs);
